@@ -132,7 +132,7 @@ namespace Hand_Reader {
         public ReaderLog(RSI_DATALOG log ,DateTime time, string ip)
         {
             this.log = log;
-            this.format = log.format;
+            this.format = (LogType)log.format;
             // An unlisted format code yields a null Type.
             this.Type = Enum.GetName(typeof(LogType),(int)(log.format));
             Timestemp = time;
@@ -173,7 +173,7 @@ namespace Hand_Reader {
         public ReaderLog(RSI_DATALOG log ,string ip)
         {
             this.log = log;
-            this.format = log.format;
+            this.format = (LogType)log.format;
             this.Type = Enum.GetName(typeof(LogType), (int)(log.format));
             // An invalid stored date, such as month 0, makes the DateTime constructor throw.
             Timestemp = new DateTime(log.pTimestamp.year + 2000, log.pTimestamp.month, log.pTimestamp.day, log.pTimestamp.hour, log.pTimestamp.minute, log.pTimestamp.second);

@@ -53,6 +53,7 @@ namespace Hand_Reader
             }
             else
             {
+                Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(dir)));
                 File.Create(dir).Close();
                 arr = new List<T>();
             }
@@ -85,6 +86,7 @@ namespace Hand_Reader
                 // Deleting first leaves a file holding a one-element JSON array with only obj.
                 File.Delete(dir);
             }
+            Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(dir)));
             File.Create(dir).Close();
             Jsonify(dir, obj, false);
         }
