@@ -437,8 +437,7 @@ namespace Hand_Reader
                 Utils.WriteToNamedPipe("UnPause", clientStream);
                 clientStream.Dispose();
                 clientStream.Close(); clientStream = null;
-                // Reports PAUSE_SERVER even though it sends UnPause.
-                return Command.PAUSE_SERVER;
+                return Command.RESUME_SERVER;
             }
             else
             {
