@@ -40,11 +40,11 @@ public class StreamString
 		}
 		ioStream.WriteByte((byte)(len / 256));
 		ioStream.WriteByte((byte)(len & 255));
-		// Only the first 65535 bytes are sent when longer, yet the return value still counts the
-		// full buffer plus the two prefix bytes.
+		// Only the first 65535 bytes are sent when longer; the return value counts what was sent
+		// plus the two prefix bytes.
 		ioStream.Write(outBuffer, 0, len);
 		ioStream.Flush();
 
-		return outBuffer.Length + 2;
+		return len + 2;
 	}
 }

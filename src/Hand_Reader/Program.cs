@@ -327,11 +327,11 @@ namespace Hand_Reader
                 case "ENROLL_USER_FILE":
                     if (reader.Connect() == TRUE)
                     {
-                        // The argument is read before the length check, so a missing path throws
-                        // instead of returning UNKNOWN_PARAMETERS.
-                        string filepath = arguments[1];
-                        if (arguments.Length == 2 && TestParm(filepath, Params.DIR_IN))
+                        // The path is read only after the length check, so a missing one gives
+                        // UNKNOWN_PARAMETERS.
+                        if (arguments.Length == 2 && TestParm(arguments[1], Params.DIR_IN))
                         {
+                            string filepath = arguments[1];
                             var list = PersonRecored.fromJSON(filepath);
                             if(list != null)
                                 foreach (var person in list)
@@ -343,6 +343,10 @@ namespace Hand_Reader
                                     programLog.ExtraInfo += result == TRUE ? ( "the user " + person.ID + " was enrolled\n from file " + Path.GetFullPath(filepath) + "\n") : (string.Empty);
                                     generalRes = Command.ENROLL_USER_FILE;
                                 }
+                        }
+                        else
+                        {
+                            generalRes = Command.UNKNOWN_PARAMETERS;
                         }
                     }
                     else

@@ -706,15 +706,15 @@ namespace Hand_Reader
                         }
 
 
-                        if (isFaild == true)
+                        // A reader still busy at the end got no hand before the timeout.
+                        if (isFaild == true || isBusy)
                         {
                             Console.WriteLine("Enrollment of user " + rSI_USER_RECORD.pID.GetID() + " failed.");
                             return FALSE;
 
                         }
 
-                        // Reached whenever the failed flag is clear, including when the loop ended
-                        // because it ran out of polls.
+                        // Reached when the reader finished the enrollment without failing.
                         Console.WriteLine("Successful enrollment of user " + rSI_USER_RECORD.pID.GetID() + ".");
                         return TRUE;
                     }

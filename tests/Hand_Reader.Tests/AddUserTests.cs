@@ -1,0 +1,40 @@
+using System;
+using System.IO;
+using System.Threading.Tasks;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace Hand_Reader.Tests
+{
+    public class AddUserTests : IDisposable
+    {
+        private readonly ReaderStandIn reader = new ReaderStandIn("127.0.0.7");
+
+        [Fact]
+        public void AddUserStoresTheHandPlacedOnTheReader()
+        {
+            Task<int> run = Task.Run(() => reader.Run("ADD_USER", "7001", "120", "1", reader.IP));
+            Assert.True(reader.Saw("CmdEnrollUser"));
+            reader.PlaceHand("7001 5,6,7");
+            Assert.Equal(10, run.Result);
+
+            Assert.Equal(1, reader.Run("GET_USER", "7001", "user.json", reader.IP));
+            JObject user = (JObject)JArray.Parse(File.ReadAllText(Path.Combine(reader.Folder, "user.json")))[0];
+            Assert.Equal("5,6,7,0,0,0,0,0,0", (string)user["TemplateVector"]);
+            Assert.Equal(120, (int)user["RejectThreshold"]);
+        }
+
+        [Fact]
+        public void AddUserWithoutAHandFailsAndStoresNothing()
+        {
+            Assert.Equal(253, reader.Run("ADD_USER", "7002", "120", "1", reader.IP));
+            Assert.Equal("the user 7002 not enrolled", (string)reader.Response()["ExtraInfo"]);
+            Assert.Equal(254, reader.Run("GET_USER", "7002", "user.json", reader.IP));
+        }
+
+        public void Dispose()
+        {
+            reader.Dispose();
+        }
+    }
+}
