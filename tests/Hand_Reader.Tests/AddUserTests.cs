@@ -11,12 +11,12 @@ namespace Hand_Reader.Tests
         private readonly ReaderStandIn reader = new ReaderStandIn("127.0.0.7");
 
         [Fact]
-        public void AddUserStoresTheHandPlacedOnTheReader()
+        public async Task AddUserStoresTheHandPlacedOnTheReader()
         {
             Task<int> run = Task.Run(() => reader.Run("ADD_USER", "7001", "120", "1", reader.IP));
             Assert.True(reader.Saw("CmdEnrollUser"));
             reader.PlaceHand("7001 5,6,7");
-            Assert.Equal(10, run.Result);
+            Assert.Equal(10, await run);
 
             Assert.Equal(1, reader.Run("GET_USER", "7001", "user.json", reader.IP));
             JObject user = (JObject)JArray.Parse(File.ReadAllText(Path.Combine(reader.Folder, "user.json")))[0];
