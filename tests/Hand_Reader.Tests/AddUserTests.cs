@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Threading.Tasks;
 using Newtonsoft.Json.Linq;
 using Xunit;
@@ -18,8 +17,7 @@ namespace Hand_Reader.Tests
             reader.PlaceHand("7001 5,6,7");
             Assert.Equal(10, await run);
 
-            Assert.Equal(1, reader.Run("GET_USER", "7001", "user.json", reader.IP));
-            JObject user = (JObject)JArray.Parse(File.ReadAllText(Path.Combine(reader.Folder, "user.json")))[0];
+            JObject user = reader.StoredUser("7001");
             Assert.Equal("5,6,7,0,0,0,0,0,0", (string)user["TemplateVector"]);
             Assert.Equal(120, (int)user["RejectThreshold"]);
         }

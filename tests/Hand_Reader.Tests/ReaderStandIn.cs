@@ -60,6 +60,15 @@ namespace Hand_Reader.Tests
         }
 
         /// <summary>
+        /// The user's record as GET_USER writes it, asserting that the reader holds the user.
+        /// </summary>
+        public JObject StoredUser(string id)
+        {
+            Xunit.Assert.Equal(1, Run("GET_USER", id, id + ".json", IP));
+            return (JObject)JArray.Parse(File.ReadAllText(Path.Combine(Folder, id + ".json")))[0];
+        }
+
+        /// <summary>
         /// Places a hand on the reader: "ID template".
         /// </summary>
         public void PlaceHand(string hand)

@@ -9,17 +9,11 @@ namespace Hand_Reader.Tests
     {
         private readonly ReaderStandIn reader = new ReaderStandIn("127.0.0.6");
 
-        private JObject StoredUser(string id)
-        {
-            Assert.Equal(1, reader.Run("GET_USER", id, id + ".json", reader.IP));
-            return (JObject)JArray.Parse(File.ReadAllText(Path.Combine(reader.Folder, id + ".json")))[0];
-        }
-
         [Fact]
         public void EnrollUserStoresTheRecordAndRefusesABadTemplate()
         {
             Assert.Equal(0, reader.Run("ENROLL_USER", "1001", "A,B,C", reader.IP));
-            Assert.Equal("A,B,C,0,0,0,0,0,0", (string)StoredUser("1001")["TemplateVector"]);
+            Assert.Equal("A,B,C,0,0,0,0,0,0", (string)reader.StoredUser("1001")["TemplateVector"]);
 
             Assert.Equal(252, reader.Run("ENROLL_USER", "1002", "A,XZ", reader.IP));
         }
@@ -32,8 +26,8 @@ namespace Hand_Reader.Tests
                 + "{\"ID\":\"2002\",\"TemplateVector\":\"3,4\",\"EnumAuth\":0,\"RejectThreshold\":100,\"TimeZone\":0}]");
             Assert.Equal(6, reader.Run("ENROLL_USER_FILE", users, reader.IP));
             Assert.Contains("the user 2002 was enrolled", (string)reader.Response()["ExtraInfo"]);
-            Assert.Equal("1,2,0,0,0,0,0,0,0", (string)StoredUser("2001")["TemplateVector"]);
-            Assert.Equal("3,4,0,0,0,0,0,0,0", (string)StoredUser("2002")["TemplateVector"]);
+            Assert.Equal("1,2,0,0,0,0,0,0,0", (string)reader.StoredUser("2001")["TemplateVector"]);
+            Assert.Equal("3,4,0,0,0,0,0,0,0", (string)reader.StoredUser("2002")["TemplateVector"]);
 
             Assert.Equal(252, reader.Run("ENROLL_USER_FILE", reader.IP));
         }
@@ -42,7 +36,7 @@ namespace Hand_Reader.Tests
         public void GetUserWritesTheStoredRecordAndKnowsNoStranger()
         {
             Assert.Equal(0, reader.Run("ENROLL_USER", "3001", "1F,2E,3D", "150", "2", reader.IP));
-            JObject user = StoredUser("3001");
+            JObject user = reader.StoredUser("3001");
             Assert.Equal("3001", (string)user["ID"]);
             Assert.Equal("1F,2E,3D,0,0,0,0,0,0", (string)user["TemplateVector"]);
             Assert.Equal(150, (int)user["RejectThreshold"]);
