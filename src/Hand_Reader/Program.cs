@@ -333,12 +333,11 @@ namespace Hand_Reader
                         {
                             string filepath = arguments[1];
                             var list = PersonRecored.fromJSON(filepath);
+                            // result stays FALSE once any person fails to enroll.
+                            result = TRUE;
                             if(list != null)
                                 foreach (var person in list)
                                 {
-                                    // result is reset for every person, so after the loop it
-                                    // reflects only the last enrollment.
-                                    result = TRUE; 
                                     result = result & reader.Enroll_User(person);
                                     programLog.ExtraInfo += result == TRUE ? ( "the user " + person.ID + " was enrolled\n from file " + Path.GetFullPath(filepath) + "\n") : (string.Empty);
                                     generalRes = Command.ENROLL_USER_FILE;
@@ -373,18 +372,21 @@ namespace Hand_Reader
                     if (arguments.Length >= 2)
                     {
                         Console.WriteLine(Get_HELP_FILE(arguments[1]));
-                        Console.ReadKey();
                         generalRes = Command.HELP;
                     }else
                     {
                         Console.WriteLine(Get_HELP_FILE("HELP"));
-                        Console.ReadKey();
                         generalRes = Command.HELP;
                     }
                     Console.WriteLine("Press any key to Continue...");
+                    Console.ReadKey();
                     break;
                 case "APPROVE":
-                    if(reader.Connect() == TRUE)
+                    if (arguments.Length < 2)
+                    {
+                        generalRes = Command.UNKNOWN_PARAMETERS;
+                    }
+                    else if(reader.Connect() == TRUE)
                     {
                         Console.WriteLine("APPROVE: reader has connected");
                         reader.UpdateReaderStatus();
@@ -392,8 +394,7 @@ namespace Hand_Reader
                         {
                             reader.reader.CmdGetResults(resContainer);
                             Console.WriteLine(DateTime.Now.ToString() + ": Some one tried to enter " + resContainer.pID.GetID());
-                            // Only attempts scoring below 500 are written to the approve file;
-                            // arguments[1] must be present.
+                            // Only attempts scoring below 500 are written to the approve file.
                             if (resContainer.score < 500)
                             {
                                 Utils.WriteToApproveFile(resContainer.pID.GetID(), reader.GetIP(), arguments[1], 0);
@@ -611,7 +612,7 @@ namespace Hand_Reader
             ReaderManger reader = null;
             Command result = Command.NO_ANSWER;
             //standart input validation, should be overwritten in cases of help being the first command
-            if (args[0] != "HELP" && args.Length > 1)
+            if (args.Length > 1 && args[0] != "HELP")
             {
                NamedPipeClientStream clientStream;
                // SERVER marks a call from the companion service, so no pause or resume is sent
@@ -644,16 +645,34 @@ namespace Hand_Reader
                 // runs.
                 if (!server) PauseServer(reader.GetIP(), out clientStream);
                 //do the desired commands 
-                result = ParseCommand(serialParams, reader);
+                try
+                {
+                    result = ParseCommand(serialParams, reader);
+                }
+                catch (Exception e)
+                {
+                    // A failed command still closes the reader, answers and resumes the service.
+                    Console.WriteLine(e.ToString());
+                    result = Command.UNKNOWN_ERROR;
+                }
                 //close the connection with the reader
                 reader.Dispose();
-                programLog.FillFeilds(DidSuccess(result), args[0], Enum.GetName(typeof(Command), result));
+                programLog.FillFeilds(DidSuccess(result), args[argsShift], Enum.GetName(typeof(Command), result));
                 ////setting the response of the program for later use in a file
                 Utils.JsonifyOverwrite( ("Responses/Response" + reader.GetIP() +".json"), programLog);
                 if (!server) ResumeServer(reader.GetIP(), out clientStream);
             }else //incase of help been called or a bad amomunt of params
             {
-                result = ParseCommand(args, null);
+                if (args.Length > 0 && args[0] == "HELP")
+                {
+                    result = ParseCommand(args, null);
+                }
+                else
+                {
+                    // Without its address a command has no reader: the help is shown instead.
+                    ParseCommand(new string[] { "HELP" }, null);
+                    result = Command.UNKNOWN_PARAMETERS;
+                }
             }
             //close the program altogether
             Environment.Exit((int)result);

@@ -170,6 +170,7 @@ namespace Hand_Reader
                 }
                 else
                 {
+                    Dispose();
                     return null;
                 }
             }
@@ -349,8 +350,9 @@ namespace Hand_Reader
                 }
 
                 // Every failure branch above leaves ret at FALSE, so isConnected follows only the
-                // status read.
+                // status read; a failed connect releases what it opened.
                 isConnected = ((ret == TRUE));
+                if (ret != TRUE) Dispose();
             }
             else
             {
@@ -651,8 +653,12 @@ namespace Hand_Reader
             UInt16 threshold = 0)
         {
             int ret = FALSE;
-            bool isBusy, isFaild;
+            bool isBusy, isFaild, isStored = false;
             int timeOut = 0;
+            if (!isConnected)
+            {
+                return FALSE;
+            }
 
             RSI_STATUS rSI_STATUS = new RSI_STATUS();
             RSI_LAST_TEMPLATE rSI_LAST_TEMPLATE = new RSI_LAST_TEMPLATE();
@@ -697,17 +703,18 @@ namespace Hand_Reader
                                 if (TRUE == ret)
                                 {
                                     rSI_USER_RECORD.pTemplateVector = rSI_LAST_TEMPLATE.pTemplateVector;
-                                    ret = reader.CmdPutUserRecord(rSI_USER_RECORD);
+                                    isStored = (TRUE == reader.CmdPutUserRecord(rSI_USER_RECORD));
                                     // Forcing ret to FALSE ends the loop once the record has been
-                                    // stored. The result of CmdPutUserRecord is discarded.
+                                    // stored or refused.
                                     ret = FALSE;
                                 }
                             }
                         }
 
 
-                        // A reader still busy at the end got no hand before the timeout.
-                        if (isFaild == true || isBusy)
+                        // Without a stored record (no hand before the timeout, or a failed read or
+                        // store) the enrollment failed.
+                        if (isFaild == true || !isStored)
                         {
                             Console.WriteLine("Enrollment of user " + rSI_USER_RECORD.pID.GetID() + " failed.");
                             return FALSE;

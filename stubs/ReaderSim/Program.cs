@@ -1,8 +1,8 @@
 // Stands in for the hand reader device, which can't be had here. It serves the reader's commands
 // from stubs/RsiDotNet on TCP port 3001, one connection after another, and prints each command it
 // gets. Hands are placed on its standard input, one a line: "ID template", the template as
-// comma-separated hex. Arguments: the IP to listen on (default 127.0.0.1) and the reader's address
-// (default 0).
+// comma-separated hex. Arguments: the IP to listen on (default 127.0.0.1), the reader's address
+// (default 0) and how many users it holds (default no limit).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -27,11 +27,13 @@ namespace ReaderSim
         static string display = "";
         static bool enrolling;
         static byte address;
+        static int capacity;
 
         static void Main(string[] args)
         {
             IPAddress ip = IPAddress.Parse(args.Length > 0 ? args[0] : "127.0.0.1");
             address = args.Length > 1 ? byte.Parse(args[1]) : (byte)0;
+            capacity = args.Length > 2 ? int.Parse(args[2]) : int.MaxValue;
             TcpListener listener = new TcpListener(ip, 3001);
             listener.Start();
             Console.WriteLine($"Reader {address} listening on {ip}:3001");
@@ -84,6 +86,11 @@ namespace ReaderSim
                         return users.TryGetValue((string)data ?? "", out RSI_USER_RECORD user) ? Ok(user) : UnknownId();
                     case "CmdPutUserRecord":
                         RSI_USER_RECORD record = data.ToObject<RSI_USER_RECORD>();
+                        if (!users.ContainsKey(record.pID.GetID()) && users.Count >= capacity)
+                        {
+                            Console.WriteLine("User memory full");
+                            return Reply(0, RSI_ERROR.RSI_ERR_CMD_FAILED, RSI_DATA_ERROR.RSI_DATA_ERR_NONE, null);
+                        }
                         users[record.pID.GetID()] = record;
                         Log(RSI_DATALOG_FORMAT.DATALOG_FORMAT_ENROLL, record.pID);
                         return Ok(null);

@@ -77,6 +77,15 @@ namespace Hand_Reader.Tests
             Assert.Equal(new[] { "Pause", "UnPause" }, Messages(3));
         }
 
+        [Fact]
+        public void AFailedCommandStillResumesTheService()
+        {
+            string users = Path.Combine(reader.Folder, "users.json");
+            File.WriteAllText(users, "{\"ID\":\"2001\"}");
+            Assert.Equal(253, reader.Run("ENROLL_USER_FILE", users, reader.IP));
+            Assert.Equal(new[] { "Pause", "UnPause" }, Messages(2));
+        }
+
         public void Dispose()
         {
             stopping = true;

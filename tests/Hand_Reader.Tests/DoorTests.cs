@@ -26,6 +26,7 @@ namespace Hand_Reader.Tests
             ReaderManger manager = new ReaderManger(reader.IP);
             byte[] template = new byte[9];
             Assert.Equal(0, manager.GetTemplate("8001", ref template));
+            Assert.Equal(0, manager.AddNewUser("8002"));
             Assert.Equal(1, manager.Connect());
             Assert.Equal(1, manager.GetTemplate("8001", ref template));
             Assert.Equal(new byte[] { 1, 2, 3, 4, 5, 6, 7, 8, 9 }, template);

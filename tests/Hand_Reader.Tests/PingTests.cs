@@ -19,6 +19,15 @@ namespace Hand_Reader.Tests
             Assert.Equal(255, reader.Run("PING", reader.IP + "&1"));
         }
 
+        [Fact]
+        public void WithoutAnAddressTheHelpIsShown()
+        {
+            reader.Run("PING");
+            Assert.Contains("Usage:", reader.Printed);
+            reader.Run();
+            Assert.Contains("Usage:", reader.Printed);
+        }
+
         public void Dispose()
         {
             reader.Dispose();

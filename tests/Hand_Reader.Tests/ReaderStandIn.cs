@@ -17,11 +17,15 @@ namespace Hand_Reader.Tests
         public readonly string Folder = Directory.CreateTempSubdirectory("hand_reader").FullName;
         private readonly Process sim;
         private readonly List<string> output = new List<string>();
+        /// <summary>
+        /// What the last run printed.
+        /// </summary>
+        public string Printed;
 
-        public ReaderStandIn(string ip)
+        public ReaderStandIn(string ip, int users = int.MaxValue)
         {
             IP = ip;
-            sim = Start("ReaderSim.dll", ip);
+            sim = Start("ReaderSim.dll", ip, "0", users.ToString());
             sim.OutputDataReceived += (sender, line) => { lock (output) output.Add(line.Data); };
             sim.BeginOutputReadLine();
             if (!Saw("listening"))
@@ -48,7 +52,7 @@ namespace Hand_Reader.Tests
         {
             using (Process program = Start("Hand_Reader.dll", args))
             {
-                program.StandardOutput.ReadToEnd();
+                Printed = program.StandardOutput.ReadToEnd();
                 program.WaitForExit();
                 return program.ExitCode;
             }

@@ -32,6 +32,7 @@ namespace Hand_Reader.Tests
             Assert.Equal(0, reader.Run("ENROLL_USER", "6001", "10,20,30", reader.IP));
             reader.PlaceHand("6001 10,20,31");
             Assert.True(reader.Saw("Verified"));
+            Assert.Equal(252, reader.Run("SERVER", "APPROVE", reader.IP));
             Assert.Equal(14, reader.Run("SERVER", "APPROVE", "Gate1", reader.IP));
             Assert.EndsWith("," + reader.IP + ",Gate1,6001,Approved", File.ReadAllLines(approve)[1]);
 
