@@ -578,19 +578,19 @@ namespace Hand_Reader
                 ret = reader.CmdPutDisplayMessage(msg);
                 ret = reader.CmdGetTemplate(rSI_LAST_TEMPLATE);
                 ret = reader.CmdGetResults(retRes);
-                RSI_DATALOG rsi_fatalog;
+                RSI_DATALOG datalog;
                 // The reader hands out one datalog entry per call. The loop stops at the first
                 // entry with the EMPTY format, and that entry is not stored.
                 do
                 {
-                    rsi_fatalog = new RSI_DATALOG();
-                    reader.CmdGetDatalog(rsi_fatalog);
-                    if (rsi_fatalog.format != RSI_DATALOG_FORMAT.DATALOG_FORMAT_EMPTY)
+                    datalog = new RSI_DATALOG();
+                    reader.CmdGetDatalog(datalog);
+                    if (datalog.format != RSI_DATALOG_FORMAT.DATALOG_FORMAT_EMPTY)
                     {
-                        readerLogs.Add(new ReaderLog(rsi_fatalog, IP));
+                        readerLogs.Add(new ReaderLog(datalog, IP));
                     }
 
-                } while (rsi_fatalog.format != RSI_DATALOG_FORMAT.DATALOG_FORMAT_EMPTY);
+                } while (datalog.format != RSI_DATALOG_FORMAT.DATALOG_FORMAT_EMPTY);
 
                 rSI_LAST_TEMPLATE.Dispose();
                 rSI_LAST_TEMPLATE = null;
@@ -618,15 +618,15 @@ namespace Hand_Reader
             RSI_ID user = new RSI_ID();
             // This is a local log entry for the removal and is not sent to the reader. "00" fills
             // the operator slot.
-            RSI_DATALOG fetshureLoge = new RSI_DATALOG() { format=RSI_DATALOG_FORMAT.DATALOG_FORMAT_MAN_REMOVE};
+            RSI_DATALOG removeLog = new RSI_DATALOG() { format=RSI_DATALOG_FORMAT.DATALOG_FORMAT_MAN_REMOVE};
 
             user.SetID(sID);
             
 
-            fetshureLoge.pOperand = user;
+            removeLog.pOperand = user;
 
-            fetshureLoge.pOperator = new RSI_ID();
-            fetshureLoge.pOperator.SetID("00");
+            removeLog.pOperator = new RSI_ID();
+            removeLog.pOperator.SetID("00");
           
 
 
@@ -635,7 +635,7 @@ namespace Hand_Reader
                 ret = reader.CmdRemoveUser(user);
 
                 // The entry is added whenever connected, whether or not CmdRemoveUser succeeded.
-                readerLogs.Add(new ReaderLog(fetshureLoge, DateTime.Now, IP));
+                readerLogs.Add(new ReaderLog(removeLog, DateTime.Now, IP));
             }
 
             return ret;
