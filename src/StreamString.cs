@@ -36,7 +36,7 @@ public class StreamString
 		int len = outBuffer.Length;
 		if (len > UInt16.MaxValue)
 		{
-			len = (int)UInt16.MaxValue;
+			len = UInt16.MaxValue;
 		}
 		ioStream.WriteByte((byte)(len / 256));
 		ioStream.WriteByte((byte)(len & 255));

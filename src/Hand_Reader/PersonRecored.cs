@@ -68,8 +68,7 @@ namespace Hand_Reader {
             // deserialize JSON directly from a file
             if (File.Exists(dir))
             {
-                result = (JsonConvert.DeserializeObject<List<PersonRecored>>(File.ReadAllText(dir)));                                                
-                result = (result == null) ? null : result;
+                result = JsonConvert.DeserializeObject<List<PersonRecored>>(File.ReadAllText(dir));
             }
             return result;
         }

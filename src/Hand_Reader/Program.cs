@@ -145,7 +145,7 @@ namespace Hand_Reader
                     break;
                 case Params.threshold:
                     // Zero is accepted as a separate case below MIN_THRESHOLD.
-                    if (long.TryParse(parm, out temp) && (temp == (long)0 || temp >= ReaderManger.MIN_THRESHOLD) && temp <= ReaderManger.MAX_THRESHOLD) result = true;
+                    if (long.TryParse(parm, out temp) && (temp == 0 || temp >= ReaderManger.MIN_THRESHOLD) && temp <= ReaderManger.MAX_THRESHOLD) result = true;
                     break;
                 case Params.template:
                     template = parm.Split(',');

@@ -351,7 +351,7 @@ namespace Hand_Reader
 
                 // Every failure branch above leaves ret at FALSE, so isConnected follows only the
                 // status read; a failed connect releases what it opened.
-                isConnected = ((ret == TRUE));
+                isConnected = ret == TRUE;
                 if (ret != TRUE) Dispose();
             }
             else
@@ -472,7 +472,7 @@ namespace Hand_Reader
             record.authorityLevel = authLevel;
             record.rejectThreshold = Threshold;
 
-            record.pID.SetID((ID));
+            record.pID.SetID(ID);
             record.pTemplateVector.Set(tamplate);
 
 
@@ -505,7 +505,7 @@ namespace Hand_Reader
             byte[] template = new byte[9];
             PersonRecored.StringToByreArray(ref template, recored.TemplateVector);
 
-            return Enroll_User(recored.ID, template, (ushort)recored.RejectThreshold, (RSI_AUTHORITY_LEVEL)recored.EnumAuth);
+            return Enroll_User(recored.ID, template, recored.RejectThreshold, (RSI_AUTHORITY_LEVEL)recored.EnumAuth);
         }
 
         /// <summary>
@@ -679,8 +679,8 @@ namespace Hand_Reader
                     if (reader.CmdGetStatus() == TRUE)
                     {
                         ret = reader.CmdEnrollUser(RSI_PROMPT.PROMPT_WAIT_FOR_ID, rSI_STATUS);
-                        isBusy = (rSI_STATUS.cmd_bsy != 0 ? true : false);
-                        isFaild = (rSI_STATUS.failed_cmd != 0 ? true : false);
+                        isBusy = rSI_STATUS.cmd_bsy != 0;
+                        isFaild = rSI_STATUS.failed_cmd != 0;
 
 
                         // The loop stops when a command fails, the reader is no longer busy, the
@@ -693,8 +693,8 @@ namespace Hand_Reader
                             if (TRUE == ret)
                             {
 
-                                isBusy = (rSI_STATUS.cmd_bsy != 0 ? true : false);
-                                isFaild = (rSI_STATUS.failed_cmd != 0 ? true : false);
+                                isBusy = rSI_STATUS.cmd_bsy != 0;
+                                isFaild = rSI_STATUS.failed_cmd != 0;
                             }
 
                             if (!isBusy && !isFaild)

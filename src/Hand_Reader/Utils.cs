@@ -145,7 +145,7 @@ namespace Hand_Reader
 
             // A zero byte marks the end of the message for the reader on the other end of the
             // pipe.
-            clientStream.WriteByte((byte)0);
+            clientStream.WriteByte(0);
             Thread.Sleep(300);
 
         }
