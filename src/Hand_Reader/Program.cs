@@ -185,7 +185,7 @@ namespace Hand_Reader
         /// </summary>
         private static Command ParseCommand(string[] arguments , ReaderManger reader)
         {
-            int result = 0;
+            int result = FALSE;
             Command generalRes = Command.UNKNOWN_COMMAND;
             NamedPipeClientStream clientStream;
             //data holders
@@ -415,7 +415,7 @@ namespace Hand_Reader
             }
             // When a command succeeded but the reader returned a non-positive result, the reader's
             // error text replaces ExtraInfo.
-            if(DidSuccess(generalRes) && result < 1 && reader != null)
+            if(DidSuccess(generalRes) && result < TRUE && reader != null)
             {
                 programLog.ExtraInfo = reader.GetError();
             }
@@ -497,7 +497,7 @@ namespace Hand_Reader
             // Fixed 9 bytes; a template with fewer values leaves the remaining bytes at zero.
             byte[] template = new byte[9]; //at most 9 4 bits
             ushort threshold = 0;
-            result = 0;
+            result = FALSE;
             //test the params 
             if (_ID != null && _template != null && _ID != string.Empty && _template != string.Empty)
             {
@@ -560,7 +560,7 @@ namespace Hand_Reader
             string ID = string.Empty;
             RSI_AUTHORITY_LEVEL auth = 0;
             ushort threshold = 0;
-            result = 0;
+            result = FALSE;
             //test the params 
             if (_ID != null  && _ID != string.Empty )
             {
